@@ -74,7 +74,7 @@ public class MeldeTixPlugin : BaseUnityPlugin
 
     void OnDestroy()
     {
-        _harmony?.UnpatchSelf();
+        _harmony?.UnpatchAll(_harmony.Id);
     }
 
     /// <summary>
