@@ -13,7 +13,8 @@ using UnityEngine;
 public static class Host
 {
     const string Usage = "usage: join <world-uid> <character> <player-id> [client|server|dedicated] | leave | at <x> <z> | face <degrees>"
-        + " | key <KeyCode> | chat|sleep|hud on|off | cursor free|locked | mouse down|drag|up <button> <x> <y> | draw | restart";
+        + " | key <KeyCode> | chat|sleep|hud on|off | cursor free|locked | mouse down|drag|up <button> <x> <y> | draw | restart"
+        + " | die | grave <owner-id> <x> <z>";
 
     public static MeldeTixPlugin Plugin;
 
@@ -100,6 +101,12 @@ public static class Host
                     foreach (var (text, r, c) in GUI.drawn)
                         Console.WriteLine($"{(text == null ? "texture" : "label \"" + text + "\"")} at {r.x:0.#},{r.y:0.#} {r.width:0.#}x{r.height:0.#}"
                             + $" colour {c.r:0.##} {c.g:0.##} {c.b:0.##} {c.a:0.##}");
+                    break;
+                case "die": me.OnDeath(); break;
+                case "grave":
+                    var grave = new ZDO { m_prefab = "Player_tombstone".GetStableHashCode(), m_position = new Vector3(F(w[2]), 0, F(w[3])) };
+                    grave.Set(ZDOVars.s_owner, long.Parse(w[1]));
+                    new ZNetScene().OnZDODestroyed(grave);
                     break;
                 case "restart":
                     Plugin.gameObject.SendMessage("OnDestroy");
