@@ -14,9 +14,10 @@ public static class Host
 {
     const string Usage = "usage: join <world-uid> <character> <player-id> [client|server|dedicated] | leave | at <x> <z> | face <degrees>"
         + " | key <KeyCode> | chat|sleep|hud on|off | cursor free|locked | mouse down|drag|up <button> <x> <y> | draw | restart"
-        + " | die | grave <owner-id> <x> <z>";
+        + " | die | grave <owner-id> <x> <z> | console <text> | portal <creator-id> | connect | verdict <text>";
 
     public static MeldeTixPlugin Plugin;
+    static ZNetPeer _server;
 
     static void Main()
     {
@@ -108,6 +109,31 @@ public static class Host
                     grave.Set(ZDOVars.s_owner, long.Parse(w[1]));
                     new ZNetScene().OnZDODestroyed(grave);
                     break;
+                case "console": new Terminal().TryRunCommand(string.Join(' ', w[1..])); break;
+                case "portal":
+                    var portal = new ZDO();
+                    portal.Set(ZDOVars.s_creator, long.Parse(w[1]));
+                    var piece = new GameObject();
+                    piece.AddComponent<TeleportWorld>();
+                    piece.AddComponent<ZNetView>().m_zdo = portal;
+                    WearNTear wear = piece.AddComponent<WearNTear>();
+                    wear.Remove();
+                    Console.WriteLine(wear.m_removed ? "portal removed" : "portal still there");
+                    break;
+                case "connect":
+                    _server = new ZNetPeer { m_server = true };
+                    ZNet.instance?.OnNewConnection(_server);
+                    if (_server.m_rpc.m_invoked.Count == 0) Console.WriteLine("no report sent");
+                    // The server's side: the report as it reads it from the package.
+                    foreach (var (method, args) in _server.m_rpc.m_invoked)
+                    {
+                        var pkg = (ZPackage)args[0];
+                        int version = pkg.ReadInt(), count = pkg.ReadInt();
+                        Console.WriteLine($"{method}: version {version}, {count} plugins");
+                        for (int i = 0; i < count; i++) Console.WriteLine($"  {pkg.ReadString()} {pkg.ReadString()} {pkg.ReadString()}");
+                    }
+                    break;
+                case "verdict": _server?.m_rpc.Receive("DAL_ModVerdict", string.Join(' ', w[1..])); break;
                 case "restart":
                     Plugin.gameObject.SendMessage("OnDestroy");
                     Load();
