@@ -157,7 +157,7 @@ public static class Input
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 }
 
-public enum KeyCode { None = 0, F8 = 289, F9 = 290, F10 = 291 }
+public enum KeyCode { F8 = 289, F9 = 290, F10 = 291 }
 
 public static class Screen
 {
