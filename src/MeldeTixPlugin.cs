@@ -253,7 +253,7 @@ public class MeldeTixPlugin : BaseUnityPlugin
 
         // The cursor counts as free only when it is both visible and unlocked, for example with
         // the inventory open; only then can the compass be dragged.
-        bool cursing = Cursor.visible && Cursor.lockState != CursorLockMode.Locked;
+        bool cursorFree = Cursor.visible && Cursor.lockState != CursorLockMode.Locked;
         Event ev = Event.current;
 
         // OnGUI runs once per event. Drawing is done only on Repaint, and input is handled only on
@@ -261,7 +261,7 @@ public class MeldeTixPlugin : BaseUnityPlugin
         if (ev.type != EventType.Repaint)
         {
             // Mouse events arrive outside Repaint, so the drag is handled here, as they come.
-            if (cursing) HandleMouse(ev, home, box);
+            if (cursorFree) HandleMouse(ev, home, box);
             return;
         }
 
@@ -283,7 +283,7 @@ public class MeldeTixPlugin : BaseUnityPlugin
         GUI.matrix = oldMatrix;
 
         // The frame is drawn only while the cursor is free, so there is something to grab.
-        if (cursing)
+        if (cursorFree)
         {
             GUI.color = _dragging ? new Color(1f, 0.85f, 0.4f, 0.9f) : new Color(1f, 1f, 1f, 0.35f);
             float t = 1.5f;
