@@ -209,7 +209,7 @@ public class MeldeTixPlugin : BaseUnityPlugin
         }
 
         // Clearing also saves at once, so the forgotten markers stay gone after a restart.
-        if (Input.GetKeyDown(_clearKey.Value) && !(Chat.instance != null && Chat.instance.HasFocus()))
+        if (Input.GetKeyDown(_clearKey.Value) && !typing)
         {
             EnsureLoaded();
             int had = _book.Items.Count;
